@@ -152,6 +152,7 @@ namespace WinMetroRunner
                 return;
 
             _contentLoaded = true;
+            Application.LoadComponent(this, new Uri("ms-appx:///App.xaml"));
         }
 
         /// <summary>

@@ -78,6 +78,29 @@ namespace WinMetroRunner
 
         public Accelerometer ms_accel;
 
+        public MainPage()
+        {
+            this.InitializeComponent();
+            ms_page = this;
+
+            m_d3dBackground = new Direct3DBackground();
+            m_interface = new CPPInterface(this, m_d3dBackground);
+            m_d3dBackground.SetCPPInterface(m_interface);
+            InitAds();
+
+            ms_accel = Accelerometer.GetDefault();
+            if (ms_accel != null)
+            {
+                ms_accel.ReportInterval = Math.Max(ms_accel.MinimumReportInterval, MIN_ACCEL_PERIOD);
+                ms_accel.ReadingChanged += ms_accel_CurrentValueChanged;
+            }
+            SettingsPane.GetForCurrentView().CommandsRequested += MainPage_CommandsRequested;
+            SpawnAudioThread();
+
+            Loaded += StartLayoutUpdates;
+            Unloaded += StopLayoutUpdates;
+        }
+
         public void StartLayoutUpdates(Object sender, RoutedEventArgs e)
         {
             Window.Current.SizeChanged += new WindowSizeChangedEventHandler(WindowSizeChanged);
