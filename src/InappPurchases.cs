@@ -292,10 +292,10 @@ namespace WinMetroRunner
         public void ProductAcquire(int _listIndex)
         {
             string lastStatus = StoreStatus;
-            StoreStatus = StoreProcessingOrder;
 
             if (_listIndex >= 0 && _listIndex < Products.Count)
             {   
+                StoreStatus = StoreProcessingOrder;
                 IAPProduct product = Products[_listIndex];
                 // Store is used without a null check, so this needs LoadStore to have run first.
                 Store.PurchaseProduct(product.id, (success) =>

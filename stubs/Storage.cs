@@ -67,13 +67,13 @@ namespace Windows.Storage
         public string Path { get; }
 
         /// <summary>
-        /// The file at a path relative to this folder; a missing file fails with
-        /// FileNotFoundException.
+        /// The file at a path relative to this folder; a missing file, or a rooted path, fails
+        /// with FileNotFoundException.
         /// </summary>
         public IAsyncOperation<StorageFile> GetFileAsync(string _name)
         {
             string path = Combine(_name);
-            return AsyncInfo.Run(token => File.Exists(path)
+            return AsyncInfo.Run(token => File.Exists(path) && !IOPath.IsPathRooted(_name.Replace('\\', '/'))
                 ? Task.FromResult(new StorageFile(path))
                 : Task.FromException<StorageFile>(new FileNotFoundException("The system cannot find the file specified.", path)));
         }

@@ -8,6 +8,7 @@ using Windows.ApplicationModel.Activation;
 using Windows.Foundation;
 using Windows.Graphics.Display;
 using Windows.UI.Core;
+using Windows.UI.Xaml.Controls.Primitives;
 using Windows.UI.Xaml.Markup;
 using Windows.UI.Xaml.Media;
 
@@ -391,9 +392,28 @@ namespace Windows.UI.Xaml.Controls.Primitives
 {
     public sealed class Popup : FrameworkElement
     {
+        internal static readonly List<Popup> ms_open = new List<Popup>();
+        private bool m_isOpen;
+
         public UIElement Child { get; set; }
-        public bool IsOpen { get; set; }
         public bool IsLightDismissEnabled { get; set; }
+
+        public bool IsOpen
+        {
+            get { return m_isOpen; }
+            set
+            {
+                m_isOpen = value;
+                lock (ms_open)
+                {
+                    ms_open.Remove(this);
+                    if (value)
+                    {
+                        ms_open.Add(this);
+                    }
+                }
+            }
+        }
     }
 }
 
@@ -421,6 +441,20 @@ namespace Windows.UI.Xaml.Media
     public sealed class MatrixTransform : Transform
     {
         public Matrix Matrix { get; set; }
+    }
+
+    public static class VisualTreeHelper
+    {
+        /// <summary>
+        /// The popups that are open, over any window (there is one).
+        /// </summary>
+        public static IReadOnlyList<Popup> GetOpenPopups(Window _window)
+        {
+            lock (Popup.ms_open)
+            {
+                return Popup.ms_open.ToArray();
+            }
+        }
     }
 
     public static class CompositionTarget
