@@ -19,6 +19,7 @@ namespace Windows.UI.Notifications
         TileSquareText02,
         TileSquareText04,
         TileSquareImage,
+        TileSquarePeekImageAndText02,
         TileSquarePeekImageAndText04,
         TileWideText03,
         TileWideImageAndText01
@@ -112,6 +113,7 @@ namespace Windows.UI.Notifications
             { TileTemplateType.TileSquareText02, new[] { 0, 2 } },
             { TileTemplateType.TileSquareText04, new[] { 0, 1 } },
             { TileTemplateType.TileSquareImage, new[] { 1, 0 } },
+            { TileTemplateType.TileSquarePeekImageAndText02, new[] { 1, 2 } },
             { TileTemplateType.TileSquarePeekImageAndText04, new[] { 1, 1 } },
             { TileTemplateType.TileWideText03, new[] { 0, 1 } },
             { TileTemplateType.TileWideImageAndText01, new[] { 1, 1 } },
