@@ -265,8 +265,9 @@ namespace WinMetroRunnerAppComponent
         }
 
         /// <summary>
-        /// Runs one script line, `Name arg ...`: double quotes group words, a string[] argument is
-        /// comma-separated. Answers what the line printed: the return value, or the error.
+        /// Runs one script line, `Name arg ...`: double quotes group words (\" inside them is a
+        /// quote), a string[] argument is comma-separated. Answers what the line printed: the
+        /// return value, or the error.
         /// </summary>
         public string Run(string _line)
         {
@@ -319,9 +320,15 @@ namespace WinMetroRunnerAppComponent
             List<string> words = new List<string>();
             StringBuilder word = null;
             bool quoted = false;
-            foreach (char c in _line)
+            for (int i = 0; i < _line.Length; i++)
             {
-                if (c == '"')
+                char c = _line[i];
+                if (quoted && c == '\\' && i + 1 < _line.Length && _line[i + 1] == '"')
+                {
+                    word.Append('"');
+                    i++;
+                }
+                else if (c == '"')
                 {
                     quoted = !quoted;
                     word = word ?? new StringBuilder();
