@@ -15,19 +15,16 @@ namespace Windows.Networking.BackgroundTransfer
 
     public struct BackgroundDownloadProgress
     {
-        public ulong BytesReceived;
         public BackgroundTransferStatus Status;
     }
 
     public sealed class ResponseInformation
     {
-        internal ResponseInformation(Uri _actualUri, uint _statusCode)
+        internal ResponseInformation(uint _statusCode)
         {
-            ActualUri = _actualUri;
             StatusCode = _statusCode;
         }
 
-        public Uri ActualUri { get; }
         public uint StatusCode { get; }
     }
 
@@ -74,11 +71,11 @@ namespace Windows.Networking.BackgroundTransfer
             {
                 using (HttpResponseMessage response = await ms_client.GetAsync(RequestedUri))
                 {
-                    m_response = new ResponseInformation(RequestedUri, (uint)response.StatusCode);
+                    m_response = new ResponseInformation((uint)response.StatusCode);
                     response.EnsureSuccessStatusCode();
                     byte[] content = await response.Content.ReadAsByteArrayAsync();
                     await File.WriteAllBytesAsync(ResultFile.Path, content);
-                    Progress = new BackgroundDownloadProgress { BytesReceived = (ulong)content.Length, Status = BackgroundTransferStatus.Completed };
+                    Progress = new BackgroundDownloadProgress { Status = BackgroundTransferStatus.Completed };
                 }
                 return this;
             }

@@ -70,7 +70,6 @@ namespace Windows.UI.Popups
         }
 
         public string Content { get; }
-        public string Title { get; set; } = String.Empty;
 
         public static IReadOnlyList<MessageDialog> Shown
         {

@@ -21,11 +21,6 @@ namespace Windows.Networking.Connectivity
             m_interface = _interface;
         }
 
-        public string ProfileName
-        {
-            get { return m_interface.Name; }
-        }
-
         /// <summary>
         /// Internet access needs a default gateway; without one the network is local only.
         /// </summary>
@@ -86,13 +81,11 @@ namespace Windows.Devices.Sensors
             AccelerationX = _x;
             AccelerationY = _y;
             AccelerationZ = _z;
-            Timestamp = DateTimeOffset.Now;
         }
 
         public double AccelerationX { get; }
         public double AccelerationY { get; }
         public double AccelerationZ { get; }
-        public DateTimeOffset Timestamp { get; }
     }
 
     public sealed class AccelerometerReadingChangedEventArgs

@@ -29,7 +29,6 @@ namespace Windows.Storage
 
     public interface IStorageItem
     {
-        string Name { get; }
         string Path { get; }
     }
 
@@ -44,11 +43,6 @@ namespace Windows.Storage
             Path = _path;
         }
 
-        public string Name
-        {
-            get { return IOPath.GetFileName(Path); }
-        }
-
         public string Path { get; }
     }
 
@@ -57,11 +51,6 @@ namespace Windows.Storage
         internal StorageFolder(string _path)
         {
             Path = _path.TrimEnd('/', '\\');
-        }
-
-        public string Name
-        {
-            get { return IOPath.GetFileName(Path); }
         }
 
         public string Path { get; }

@@ -42,27 +42,21 @@ namespace Windows.ApplicationModel.Store
 
     public sealed class ProductListing
     {
-        internal ProductListing(string _productId, string _name, string _formattedPrice)
+        internal ProductListing(string _productId)
         {
             ProductId = _productId;
-            Name = _name;
-            FormattedPrice = _formattedPrice;
         }
 
         public string ProductId { get; }
-        public string Name { get; }
-        public string FormattedPrice { get; }
     }
 
     public sealed class ListingInformation
     {
-        internal ListingInformation(string _name, IEnumerable<ProductListing> _productListings)
+        internal ListingInformation(IEnumerable<ProductListing> _productListings)
         {
-            Name = _name;
             ProductListings = _productListings.ToDictionary(l => l.ProductId);
         }
 
-        public string Name { get; }
         public IReadOnlyDictionary<string, ProductListing> ProductListings { get; }
     }
 
@@ -120,7 +114,7 @@ namespace Windows.ApplicationModel.Store
     {
         private static Guid ms_appId;
         private static Uri ms_linkUri;
-        private static ListingInformation ms_listing = new ListingInformation(String.Empty, new ProductListing[0]);
+        private static ListingInformation ms_listing = new ListingInformation(new ProductListing[0]);
         private static LicenseInformation ms_license = new LicenseInformation(false, false, new ProductLicense[0]);
         private static bool ms_nextPurchasePaid;
 
@@ -162,10 +156,7 @@ namespace Windows.ApplicationModel.Store
                 ms_appId = Guid.Parse((string)app.Element("AppId"));
                 string link = (string)app.Element("LinkUri");
                 ms_linkUri = String.IsNullOrEmpty(link) ? null : new Uri(link);
-                ms_listing = new ListingInformation((string)app.Element("MarketData").Element("Name"),
-                    listing.Elements("Product").Select(p => new ProductListing((string)p.Attribute("ProductId"),
-                        (string)p.Element("MarketData").Element("Name"),
-                        (string)p.Element("MarketData").Element("CurrencySymbol") + (string)p.Element("MarketData").Element("Price"))));
+                ms_listing = new ListingInformation(listing.Elements("Product").Select(p => new ProductListing((string)p.Attribute("ProductId"))));
 
                 XElement license = root.Element("LicenseInformation");
                 ms_license = new LicenseInformation((bool)license.Element("App").Element("IsActive"), (bool)license.Element("App").Element("IsTrial"),

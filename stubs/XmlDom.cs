@@ -22,20 +22,10 @@ namespace Windows.Data.Xml.Dom
             m_node = _node;
         }
 
-        public string TagName
-        {
-            get { return m_node.Name; }
-        }
-
         public string InnerText
         {
             get { return m_node.InnerText; }
             set { m_node.InnerText = value; }
-        }
-
-        public string GetAttribute(string _name)
-        {
-            return ((SystemXml.XmlElement)m_node).GetAttribute(_name);
         }
 
         public void SetAttribute(string _name, string _value)
