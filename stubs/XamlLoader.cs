@@ -67,18 +67,9 @@ namespace Windows.UI.Xaml.Markup
                 {
                     continue;
                 }
-                IList list = property.GetValue(_target) as IList;
                 foreach (XElement valueElement in child.Elements())
                 {
-                    object value = Create(valueElement, _component, _nameScope);
-                    if (list != null && !property.CanWrite)
-                    {
-                        list.Add(value);
-                    }
-                    else if (value != null)
-                    {
-                        property.SetValue(_target, value);
-                    }
+                    Put(_target, property, Create(valueElement, _component, _nameScope));
                 }
             }
         }
@@ -116,15 +107,27 @@ namespace Windows.UI.Xaml.Markup
                 {
                     continue;
                 }
-                if (property.CanWrite)
-                {
-                    property.SetValue(_parent, _child);
-                }
-                else
-                {
-                    ((IList)property.GetValue(_parent)).Add(_child);
-                }
+                Put(_parent, property, _child);
                 return;
+            }
+        }
+
+        /// <summary>
+        /// A settable property takes the value; a read-only one is a collection that it joins.
+        /// </summary>
+        private static void Put(object _target, PropertyInfo _property, object _value)
+        {
+            if (_value == null)
+            {
+                return;
+            }
+            if (_property.CanWrite)
+            {
+                _property.SetValue(_target, _value);
+            }
+            else
+            {
+                ((IList)_property.GetValue(_target)).Add(_value);
             }
         }
 
