@@ -214,12 +214,19 @@ namespace Windows.UI.StartScreen
             Logo = _logoReference;
         }
 
+        public SecondaryTile(string _tileId, string _shortName, string _displayName, string _arguments, TileOptions _tileOptions, Uri _logoReference, Uri _wideLogoReference)
+            : this(_tileId, _shortName, _displayName, _arguments, _tileOptions, _logoReference)
+        {
+            WideLogo = _wideLogoReference;
+        }
+
         public string TileId { get; }
         public string ShortName { get; set; }
         public string DisplayName { get; set; }
         public string Arguments { get; set; }
         public TileOptions TileOptions { get; set; }
         public Uri Logo { get; set; }
+        public Uri WideLogo { get; set; }
         public ForegroundText ForegroundText { get; set; }
 
         public static bool Exists(string _tileId)

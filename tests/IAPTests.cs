@@ -38,10 +38,13 @@ namespace WinMetroRunner.Tests
             var cpp = (CPPInterface)_engine.Interface;
             Assert.Equal("Not Enabled", cpp.IAPStoreStatus());
             cpp.IAPActivate(true);
+            int calls = _engine.Calls.Length;
             foreach (string product in _products)
             {
                 cpp.IAPAddProduct(product);
             }
+            // Each added product tells the engine its own index.
+            Assert.Equal(Enumerable.Range(0, cpp.IAPProductCount()).Select(i => "IAPEvent(" + i + ")"), _engine.Calls.Skip(calls));
             cpp.IAPProductListComplete();
             Assert.Equal("Loading", cpp.IAPStoreStatus());
             Until(() => cpp.IAPStoreStatus() != "Loading");

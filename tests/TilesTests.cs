@@ -16,16 +16,35 @@ namespace WinMetroRunner.Tests
             get { return TileUpdateManager.CreateTileUpdaterForApplication(); }
         }
 
+        /// <summary>
+        /// Makes the call with the local time zone west of UTC, then puts the machine's back.
+        /// </summary>
+        private static int InNewYork(Func<int> _call)
+        {
+            string tz = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "America/New_York");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                return _call();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", tz);
+                TimeZoneInfo.ClearCachedData();
+            }
+        }
+
         [Fact]
         public void TileAndBadgeUpdatesReachTheStartScreen()
         {
             var cpp = (CPPInterface)AppHost.Launch().Interface;
 
-            Assert.Equal(0, cpp.TileNotification("tileSquareBlock", "{\"text\":[\"12\",\"Points\"]}", "t1", 86400));
+            Assert.Equal(0, InNewYork(() => cpp.TileNotification("tileSquareBlock", "{\"text\":[\"12\",\"Points\"]}", "t1", 86400)));
             TileNotification tile = AppTile.Notifications[0];
             Assert.Contains("<text id=\"1\">12</text><text id=\"2\">Points</text>", tile.Content.GetXml());
             Assert.Equal("t1", tile.Tag);
-            Assert.Equal(new DateTime(1970, 1, 2), tile.ExpirationTime.Value.DateTime);
+            Assert.Equal(DateTimeOffset.FromUnixTimeSeconds(86400), tile.ExpirationTime.Value);
 
             string json = "{\"text\":[\"Hi\"],\"image\":[\"" + ms_install + "/Assets/x.png\"]}";
             Assert.Equal(0, cpp.TileNotification("TILESQUAREPEEKIMAGEANDTEXT04", json, "t2", -1));
@@ -52,11 +71,11 @@ namespace WinMetroRunner.Tests
         {
             var engine = AppHost.Launch();
 
-            engine.Run("SecondaryTilePin sec1 Short Display level=3 ShowNameOnLogo,copyondeployment ms-appx:///Assets/Logo.png \"\" light");
+            engine.Run("SecondaryTilePin sec1 Short Display level=3 ShowNameOnLogo,copyondeployment ms-appx:///Assets/Logo.png ms-appx:///Assets/Wide.png light");
             SecondaryTile tile = (await SecondaryTile.FindAllAsync()).Single(t => t.TileId == "sec1");
             Assert.Equal(("Short", "Display", "level=3"), (tile.ShortName, tile.DisplayName, tile.Arguments));
             Assert.Equal(TileOptions.ShowNameOnLogo | TileOptions.CopyOnDeployment, tile.TileOptions);
-            Assert.Equal(new Uri("ms-appx:///Assets/Logo.png"), tile.Logo);
+            Assert.Equal((new Uri("ms-appx:///Assets/Logo.png"), new Uri("ms-appx:///Assets/Wide.png")), (tile.Logo, tile.WideLogo));
             Assert.Equal(ForegroundText.Light, tile.ForegroundText);
 
             engine.Run("SecondaryTileDelete sec1");
@@ -77,10 +96,10 @@ namespace WinMetroRunner.Tests
             Assert.Equal(0, cpp.TileNotificationTextAdd("Head"));
             Assert.Equal(0, cpp.TileNotificationTextAdd("Body"));
             Assert.Equal(0, cpp.TileNotificationImageAdd(ms_install + "/Assets/y.png"));
-            Assert.Equal(0, cpp.TileNotificationEnd());
+            Assert.Equal(0, InNewYork(cpp.TileNotificationEnd));
             TileNotification tile = AppTile.Notifications[0];
             Assert.Contains("<image id=\"1\" src=\"Assets/y.png\" /><text id=\"1\">Head</text><text id=\"2\">Body</text>", tile.Content.GetXml());
-            Assert.Equal(("c1", new DateTime(1970, 1, 2)), (tile.Tag, tile.ExpirationTime.Value.DateTime));
+            Assert.Equal(("c1", DateTimeOffset.FromUnixTimeSeconds(86400)), (tile.Tag, tile.ExpirationTime.Value));
 
             Assert.Equal(0, cpp.TileNotificationSecondaryBegin("TileSquareText04", "sec2"));
             Assert.Equal(0, cpp.TileNotificationEnd());
