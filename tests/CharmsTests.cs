@@ -72,7 +72,9 @@ namespace WinMetroRunner.Tests
             pane.CommandsRequested(pane, args);
             var commands = args.Request.ApplicationCommands;
             int popups = VisualTreeHelper.GetOpenPopups(Window.Current).Count;
-            foreach (SettingsCommand cmd in commands)
+            // Off the UI thread an HTML entry's file read continues on the thread pool, beside the
+            // next command, which takes the app's one flyout field; Gone fails at once, so it goes first.
+            foreach (SettingsCommand cmd in commands.Reverse())
             {
                 cmd.Invoked(cmd);
             }
