@@ -204,7 +204,7 @@ namespace Windows.UI.StartScreen
             TileId = _tileId;
         }
 
-        public SecondaryTile(string _tileId, string _shortName, string _displayName, string _arguments, TileOptions _tileOptions, Uri _logoReference)
+        public SecondaryTile(string _tileId, string _shortName, string _displayName, string _arguments, TileOptions _tileOptions, Uri _logoReference, Uri _wideLogoReference)
         {
             TileId = _tileId;
             ShortName = _shortName;
@@ -212,11 +212,6 @@ namespace Windows.UI.StartScreen
             Arguments = _arguments;
             TileOptions = _tileOptions;
             Logo = _logoReference;
-        }
-
-        public SecondaryTile(string _tileId, string _shortName, string _displayName, string _arguments, TileOptions _tileOptions, Uri _logoReference, Uri _wideLogoReference)
-            : this(_tileId, _shortName, _displayName, _arguments, _tileOptions, _logoReference)
-        {
             WideLogo = _wideLogoReference;
         }
 
