@@ -227,8 +227,17 @@ namespace WinMetroRunner
             // left unchanged.
             if (download != null)
             {
-                await download.AttachAsync();
-                DownloadComplete(download);
+                try
+                {
+                    await download.AttachAsync();
+                    DownloadComplete(download);
+                }
+                catch (Exception)
+                {
+                    // As in DeliverContent: a failed or cancelled transfer throws here, and this
+                    // async void method must not let it escape.
+                    this.status = ProductFailed;
+                }
             }
 
         }

@@ -343,22 +343,32 @@ namespace WinMetroRunner
 
 	public async void httpGet(String _url, int _id)
 	{
-		var client = new HttpClient();
-		var responseTask = client.GetAsync(_url);
-		var response = await responseTask;
-
+		using var client = new HttpClient();
 		// A successful response always reports 200, whatever success code the server actually
-		// returned; failures report their real status code.
+		// returned; failures report their real status code, and 0 when no answer came at all
+		// (timeout, DNS failure, refused connection).
 		int status = 200;
-		if (!response.IsSuccessStatusCode)
+		byte[] content;
+		try
 		{
-		    // Handle error
-		    status = (int)response.StatusCode;
+			var responseTask = client.GetAsync(_url);
+			using var response = await responseTask;
+
+			if (!response.IsSuccessStatusCode)
+			{
+			    // Handle error
+			    status = (int)response.StatusCode;
+			}
+			// The body is read and forwarded even for a failed status, so the engine gets the error
+			// page along with the code.
+			var contentTask = response.Content.ReadAsByteArrayAsync();
+			content = await contentTask;
 		}
-		// The body is read and forwarded even for a failed status, so the engine gets the error
-		// page along with the code.
-		var contentTask = response.Content.ReadAsByteArrayAsync();
-		byte[] content = await contentTask;
+		catch (Exception)
+		{
+			status = 0;
+			content = new byte[0];
+		}
 
 		ms_page.m_d3dBackground.SetHttpResult(content, status, _id);
 	}
@@ -367,20 +377,30 @@ namespace WinMetroRunner
 	{
 		// The post body is sent as raw UTF-8 bytes with no content type set on the content.
 		byte[] contentBuffer = Encoding.UTF8.GetBytes(_post);
-		var contentToSend = new ByteArrayContent(contentBuffer);
+		using var contentToSend = new ByteArrayContent(contentBuffer);
 
-		var client = new HttpClient();
-		var responseTask = client.PostAsync(_url, contentToSend);
-		var response = await responseTask;
-
+		using var client = new HttpClient();
 		int status = 200;
-		if (!response.IsSuccessStatusCode)
+		byte[] content;
+		try
 		{
-		    // Handle error
-		    status = (int)response.StatusCode;
+			var responseTask = client.PostAsync(_url, contentToSend);
+			using var response = await responseTask;
+
+			if (!response.IsSuccessStatusCode)
+			{
+			    // Handle error
+			    status = (int)response.StatusCode;
+			}
+			var contentTask = response.Content.ReadAsByteArrayAsync();
+			content = await contentTask;
 		}
-		var contentTask = response.Content.ReadAsByteArrayAsync();
-		byte[] content = await contentTask;
+		catch (Exception)
+		{
+			// No answer came: as in httpGet, 0 and an empty body.
+			status = 0;
+			content = new byte[0];
+		}
 
 		ms_page.m_d3dBackground.SetHttpResult(content, status, _id);
 	}

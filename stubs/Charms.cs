@@ -310,7 +310,8 @@ namespace Windows.System
             {
                 ms_launched.Add(_uri);
             }
-            return AsyncInfo.Run(token => Task.FromResult(launched));
+            // The answer comes later, off the caller's thread, as a real launch's does.
+            return AsyncInfo.Run(token => Task.Delay(1).ContinueWith(t => launched, TaskScheduler.Default));
         }
     }
 }

@@ -145,6 +145,11 @@ namespace Windows.UI.Notifications
 
         public static TileUpdater CreateTileUpdaterForSecondaryTile(string _tileId)
         {
+            // As on Windows, a secondary tile that is not pinned cannot be updated.
+            if (!Windows.UI.StartScreen.SecondaryTile.Exists(_tileId))
+            {
+                throw new Exception("Element not found.");
+            }
             return Updater(ms_secondary, _tileId);
         }
 

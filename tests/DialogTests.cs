@@ -113,6 +113,12 @@ namespace WinMetroRunner.Tests
                 cpp.HttpPost(url + "form", "name=Zoë", 3);
                 Assert.Equal("SetHttpResult(\"got POST name=Zoë\", 200, 3)", AppHost.WaitForCall(engine, "SetHttpResult(\"got POST"));
             }
+
+            // Nothing listens any more: no answer comes, so status 0 and an empty body.
+            cpp.HttpGet(url + "page", 4);
+            AppHost.WaitForCall(engine, "SetHttpResult(\"\", 0, 4)");
+            cpp.HttpPost(url + "form", "name=Zoë", 5);
+            AppHost.WaitForCall(engine, "SetHttpResult(\"\", 0, 5)");
         }
     }
 }

@@ -5,7 +5,9 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using Windows.ApplicationModel.Store;
+using Windows.Networking.BackgroundTransfer;
 using Windows.Storage;
 using WinMetroRunnerAppComponent;
 using Xunit;
@@ -143,6 +145,26 @@ namespace WinMetroRunner.Tests
             Assert.Equal("Invalid", cpp.IAPProductStatus(5));
             Assert.Equal("Available", cpp.IAPStoreStatus());
             Assert.Equal(calls, engine.Calls.Length);
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task ReattachedDownloadThatFailedMarksTheProductFailed()
+        {
+            AppHost.Launch();
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/old.zip";
+            probe.Stop();
+            var product = new IAPProduct { id = "old_pack", content_url = url, local_path = "dlc/old" };
+            StorageFile file = await ApplicationData.Current.LocalFolder.CreateFileAsync("old.zip", CreationCollisionOption.GenerateUniqueName);
+            // A transfer from an earlier session that fails: nothing listens on the port.
+            DownloadOperation download = new BackgroundDownloader().CreateDownload(new Uri(url), file);
+            Task transfer = download.StartAsync().AsTask();
+
+            product.ReattachDownload(new[] { download });
+
+            await Assert.ThrowsAnyAsync<Exception>(() => transfer);
+            Until(() => product.status == IAPProduct.ProductFailed);
         }
 
         [Fact]

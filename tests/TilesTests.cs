@@ -71,7 +71,7 @@ namespace WinMetroRunner.Tests
         {
             var engine = AppHost.Launch();
 
-            engine.Run("SecondaryTilePin sec1 Short Display level=3 ShowNameOnLogo,copyondeployment ms-appx:///Assets/Logo.png ms-appx:///Assets/Wide.png light");
+            engine.Run("SecondaryTilePin sec1 Short Display level=3 ShowNameOnLogo,copyondeployment \"" + ms_install + "/Assets/Logo.png\" ms-appx:///Assets/Wide.png light");
             SecondaryTile tile = (await SecondaryTile.FindAllAsync()).Single(t => t.TileId == "sec1");
             Assert.Equal(("Short", "Display", "level=3"), (tile.ShortName, tile.DisplayName, tile.Arguments));
             Assert.Equal(TileOptions.ShowNameOnLogo | TileOptions.CopyOnDeployment, tile.TileOptions);
@@ -101,10 +101,16 @@ namespace WinMetroRunner.Tests
             Assert.Contains("<image id=\"1\" src=\"Assets/y.png\" /><text id=\"1\">Head</text><text id=\"2\">Body</text>", tile.Content.GetXml());
             Assert.Equal(("c1", DateTimeOffset.FromUnixTimeSeconds(86400)), (tile.Tag, tile.ExpirationTime.Value));
 
+            Assert.Equal(-3, cpp.TileNotificationBegin("NoSuchTemplate"));
+            // A tile that is not pinned cannot be updated; the chain ends all the same.
+            Assert.Equal(0, cpp.TileNotificationSecondaryBegin("TileSquareText04", "sec2"));
+            Assert.Equal(-3, cpp.TileNotificationEnd());
+            cpp.SecondaryTilePin("sec2", "S", "D", "", new string[0], "", "", "dark");
             Assert.Equal(0, cpp.TileNotificationSecondaryBegin("TileSquareText04", "sec2"));
             Assert.Equal(0, cpp.TileNotificationEnd());
             Assert.Null(TileUpdateManager.CreateTileUpdaterForSecondaryTile("sec2").Notifications.Single().ExpirationTime);
             Assert.Equal(-2, cpp.TileNotificationEnd());
+            cpp.SecondaryTileDelete("sec2");
         }
 
         [Fact]
@@ -114,6 +120,7 @@ namespace WinMetroRunner.Tests
 
             Assert.Equal(-1, cpp.TileNotification("TileSquareBlock", "{\"text\":[", "t3", -1));
             Assert.Equal(-2, cpp.TileNotification("TileSquareText04", "{\"text\":[\"a\",\"b\"]}", "t3", -1));
+            Assert.Equal(-3, cpp.TileNotification("NoSuchTemplate", "{\"text\":[\"a\"]}", "t3", -1));
         }
     }
 }
