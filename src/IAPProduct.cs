@@ -98,11 +98,11 @@ namespace WinMetroRunner
             // Add would throw on an existing key, so an existing entry is overwritten instead.
             if (appData.Values.ContainsKey(key) == false)
             {
-                appData.Values.Add(key, (object)_value);
+                appData.Values.Add(key, _value);
             }
             else
             {
-                appData.Values[key] = (object)_value;
+                appData.Values[key] = _value;
             }
         }
 

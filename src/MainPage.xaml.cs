@@ -529,8 +529,8 @@ namespace WinMetroRunner
    
                     theAd.ApplicationId = _appID;
                     theAd.AdUnitId = _adUnitID;
-                    theAd.Width = (double)GetRawAdWidth(_type);
-                    theAd.Height = (double)GetRawAdHeight(_type);
+                    theAd.Width = GetRawAdWidth(_type);
+                    theAd.Height = GetRawAdHeight(_type);
                     // Width and height come from the ad type table; an unknown type gives 0 by 0.
                     theAd.IsAutoRefreshEnabled = true;
                     theAd.Visibility = Visibility.Visible;
