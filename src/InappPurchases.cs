@@ -269,8 +269,7 @@ namespace WinMetroRunner
 
                 if (Sandbox == true)
                 {
-                    Task<StorageFile> createStore = CreateStoreProxyFile();
-                    proxyFile = await createStore;
+                    proxyFile = await CreateStoreProxyFile();
                 }
 
                 Store.Load(proxyFile, OnStoreLoaded);

@@ -351,8 +351,7 @@ namespace WinMetroRunner
 		byte[] content;
 		try
 		{
-			var responseTask = client.GetAsync(_url);
-			using var response = await responseTask;
+			using var response = await client.GetAsync(_url);
 
 			if (!response.IsSuccessStatusCode)
 			{
@@ -361,8 +360,7 @@ namespace WinMetroRunner
 			}
 			// The body is read and forwarded even for a failed status, so the engine gets the error
 			// page along with the code.
-			var contentTask = response.Content.ReadAsByteArrayAsync();
-			content = await contentTask;
+			content = await response.Content.ReadAsByteArrayAsync();
 		}
 		catch (Exception)
 		{
@@ -384,16 +382,14 @@ namespace WinMetroRunner
 		byte[] content;
 		try
 		{
-			var responseTask = client.PostAsync(_url, contentToSend);
-			using var response = await responseTask;
+			using var response = await client.PostAsync(_url, contentToSend);
 
 			if (!response.IsSuccessStatusCode)
 			{
 			    // Handle error
 			    status = (int)response.StatusCode;
 			}
-			var contentTask = response.Content.ReadAsByteArrayAsync();
-			content = await contentTask;
+			content = await response.Content.ReadAsByteArrayAsync();
 		}
 		catch (Exception)
 		{
@@ -608,8 +604,7 @@ namespace WinMetroRunner
     
                 // The identity matrix leaves no scale or rotation, so only the translation set
                 // below moves the ad.
-                Windows.UI.Xaml.Media.Matrix newMat = new Windows.UI.Xaml.Media.Matrix();
-                newMat = Windows.UI.Xaml.Media.Matrix.Identity;
+                Windows.UI.Xaml.Media.Matrix newMat = Windows.UI.Xaml.Media.Matrix.Identity;
                 // The offset is the requested position plus half the raw ad size, so a 728 by 90
                 // ad placed at (100, 20) is shifted to (464, 65).
                 newMat.OffsetX = _x + GetRawAdWidth(ad_info.m_type) * 0.5;
