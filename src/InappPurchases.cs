@@ -129,7 +129,7 @@ namespace WinMetroRunner
                 // Index is the list position at add time, so products must be added in the order
                 // the game refers to them, e.g. a third product gets index 2.
                 newProduct.index = Products.Count;
-                newProduct.status = "Unavailable";
+                newProduct.status = IAPProduct.ProductUnavailable;
                 Products.Add(newProduct);
             }
         }
