@@ -49,7 +49,7 @@ namespace WinMetroRunner
                 {
                     await m_CurrentApp.ReloadSimulatorAsync(proxyFile);
                 }
-                catch (Exception exception)
+                catch (Exception)
                 {
                     //
                     //  this isn't really a fail condition, the product will be handled
@@ -64,7 +64,7 @@ namespace WinMetroRunner
             {
                 mActiveDownloads = await BackgroundDownloader.GetCurrentDownloadsAsync();
             }
-            catch(Exception exception)
+            catch(Exception)
             {
                 //
                 // this isn't really a fail condition, live products won't get automatically
@@ -81,7 +81,7 @@ namespace WinMetroRunner
                 this.DebugDisplayListingInfo();
                 _complete(true);
             }
-            catch (Exception exception)
+            catch (Exception)
             {
                 _complete(false);
                 //

@@ -84,7 +84,7 @@ namespace WinMetroRunner
                     // live wrapper below.
                     m_CurrentApp = (ICurrentApp)classInstance;
                 }
-                catch (Exception exception)
+                catch (Exception)
                 {
                     //
                     // the simulator won't have been included in the package so we'll use the live IAP instead
