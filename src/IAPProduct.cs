@@ -208,8 +208,8 @@ namespace WinMetroRunner
                 {
                     try
                     {
-                        Uri x = new Uri(this.content_url);
-                        if (dl.RequestedUri.Equals(x))
+                        Uri contentUri = new Uri(this.content_url);
+                        if (dl.RequestedUri.Equals(contentUri))
                         {
                             this.status = ProductDownloading;
                             download = dl;
@@ -260,14 +260,14 @@ namespace WinMetroRunner
             {
                 // It is very important to convert the windows path to unix style in our downloaded content
                 // since its used on ios
-                StorageFile f = download.ResultFile as StorageFile;
+                StorageFile resultFile = download.ResultFile as StorageFile;
                 // Paths use forward slashes because the unpacked file list is shared with the iOS
                 // build.
-                string downloadedFile = f.Path.Replace('\\', '/');
-                string s = this.local_path.Replace('\\', '/');
+                string downloadedFile = resultFile.Path.Replace('\\', '/');
+                string localPath = this.local_path.Replace('\\', '/');
 
                 // unzip
-                string filesJSON = MainPage.GetD3DBackground().ExpandCompressedFile(downloadedFile, s);
+                string filesJSON = MainPage.GetD3DBackground().ExpandCompressedFile(downloadedFile, localPath);
 
                 // The file list is saved before the downloaded flag, so a product flagged
                 // downloaded always has its file list stored.
