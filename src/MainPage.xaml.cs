@@ -344,6 +344,21 @@ namespace WinMetroRunner
 	public async void httpGet(String _url, int _id)
 	{
 		using var client = new HttpClient();
+		await SendHttpResult(() => client.GetAsync(_url), _id);
+	}
+
+	public async void httpPost(String _url, String _post, int _id)
+	{
+		// The post body is sent as raw UTF-8 bytes with no content type set on the content.
+		byte[] contentBuffer = Encoding.UTF8.GetBytes(_post);
+		using var contentToSend = new ByteArrayContent(contentBuffer);
+
+		using var client = new HttpClient();
+		await SendHttpResult(() => client.PostAsync(_url, contentToSend), _id);
+	}
+
+	private async Task SendHttpResult(Func<Task<HttpResponseMessage>> _request, int _id)
+	{
 		// A successful response always reports 200, whatever success code the server actually
 		// returned; failures report their real status code, and 0 when no answer came at all
 		// (timeout, DNS failure, refused connection).
@@ -351,7 +366,7 @@ namespace WinMetroRunner
 		byte[] content;
 		try
 		{
-			using var response = await client.GetAsync(_url);
+			using var response = await _request();
 
 			if (!response.IsSuccessStatusCode)
 			{
@@ -364,36 +379,6 @@ namespace WinMetroRunner
 		}
 		catch (Exception)
 		{
-			status = 0;
-			content = new byte[0];
-		}
-
-		ms_page.m_d3dBackground.SetHttpResult(content, status, _id);
-	}
-
-	public async void httpPost(String _url, String _post, int _id)
-	{
-		// The post body is sent as raw UTF-8 bytes with no content type set on the content.
-		byte[] contentBuffer = Encoding.UTF8.GetBytes(_post);
-		using var contentToSend = new ByteArrayContent(contentBuffer);
-
-		using var client = new HttpClient();
-		int status = 200;
-		byte[] content;
-		try
-		{
-			using var response = await client.PostAsync(_url, contentToSend);
-
-			if (!response.IsSuccessStatusCode)
-			{
-			    // Handle error
-			    status = (int)response.StatusCode;
-			}
-			content = await response.Content.ReadAsByteArrayAsync();
-		}
-		catch (Exception)
-		{
-			// No answer came: as in httpGet, 0 and an empty body.
 			status = 0;
 			content = new byte[0];
 		}
